@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CharacterSpriteSort : MonoBehaviour
+{
+    public int[] spriteSort;
+}

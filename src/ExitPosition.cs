@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum ExitPosition
+{
+    Left = 0,
+    Top = 1,
+    Right = 2,
+    Bottom = 3,
+}

@@ -1,0 +1,17 @@
+namespace GooglePlayGames
+{
+    using System;
+
+    internal interface TokenClient
+    {
+        string GetEmail();
+
+        void GetEmail(Action<GooglePlayGames.BasicApi.CommonStatusCodes, string> callback);
+
+        string GetAccessToken();
+
+        void GetIdToken(string serverClientId, Action<string> idTokenCallback);
+
+        void SetRationale(string rationale);
+    }
+}
