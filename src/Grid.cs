@@ -668,7 +668,7 @@ public class Grid : MonoBehaviour
 
 		if (DataStorage.gameData.showGameTutorial) 
 		{
-			poolItem = 1;
+			poolItem = 2;
 		}
 		else
 		{
