@@ -1,10 +1,12 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 /*
- * A* search over Grid.instance, run at once when PathRequestManager asks. Neighbours are the four
- * cells left, right, above and below, so distances are Manhattan, 10 per step. The path is handed
- * back as a stack of character positions with the first step on top.
+ * A* search over Grid.instance when PathRequestManager asks. Neighbours are the four cells left,
+ * right, above and below, so distances are Manhattan, 10 per step. The result is handed back on the
+ * next frame, after the caller has finished its own move: a stack of character positions with the
+ * first step on top.
  */
 public class Pathfinding : MonoBehaviour
 {
@@ -19,6 +21,11 @@ public class Pathfinding : MonoBehaviour
     /// startPos is a character position, targetPos a node position.
     /// </summary>
     public void StartFindPath(Vector3 startPos, Vector3 targetPos)
+    {
+        StartCoroutine(FindPath(startPos, targetPos));
+    }
+
+    IEnumerator FindPath(Vector3 startPos, Vector3 targetPos)
     {
         Node startNode = Grid.instance.NodeFromWorldPoint(startPos - GameUtils.CharDiffy);
         Node targetNode = Grid.instance.NodeFromWorldPoint(targetPos);
@@ -73,6 +80,8 @@ public class Pathfinding : MonoBehaviour
                 }
             }
         }
+
+        yield return null;
 
         if (pathSuccess)
         {

@@ -1,0 +1,327 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Example;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Play;
+
+// J1-J8, J12, J13 and J16 of the jobs, each through the host's Game scene and commands.
+public class GameJobsTests
+{
+    [Fact]
+    public void J1_StartsAGameOnSavedDataWithTheBoardThePadAndTheHud()
+    {
+        Host host = Start(TutorialDone);
+        host.Commands("wait 1");
+        Grid grid = Grid.instance;
+
+        Assert.Equal(10, grid.gridSizeX);
+        Assert.Equal(10, grid.gridSizeY);
+        Assert.True(ChickenNode.gridX < 5);
+        Assert.Equal(9, grid.randomGridPosition.exitPt1[0]);
+        Assert.True(grid.nodeGridTwo[0, 0].worldPosition.x > grid.nodeGrid[9, 0].worldPosition.x);
+        Assert.InRange(grid.randomGridPosition.openMap.Count(), 50, 90);
+        float[] slots = MoveItem.instance.currentGameObjs.OrderBy(p => p.Key).Select(p => Host.ScreenPoint(p.Value.transform.position).x).ToArray();
+        Assert.Equal(3, slots.Length);
+        Assert.True(slots[0] < slots[1] && slots[1] < slots[2] && slots[2] < Screen.width);
+        Assert.Contains("Score 0 | Level 1 | lives x2 | coins x0 | dynamite 2", host.View());
+
+        string[] language = typeof(LangDict).GetFields().Select(f => (string)f.GetValue(LanguageManager.instance.langDict)).ToArray();
+        foreach (FieldInfo f in typeof(GameLang).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+        {
+            if (f.GetValue(UI.GetComponent<GameLang>()) is Text label)
+            {
+                Assert.Contains(label.text, language);
+            }
+        }
+    }
+
+    [Fact]
+    public void J2_APieceTurnsFreeCellsIntoBlocksOrGoesBackToItsSlot()
+    {
+        Host host = Start(TutorialDone);
+        host.Commands("wait 1");
+        GameObject piece = MoveItem.instance.currentGameObjs[0];
+        Color colour = piece.transform.GetChild(0).GetChild(0).GetComponent<SpriteRenderer>().color;
+        (int x, int y) = FreeAnchor(piece.GetComponent<BlockMetadata>());
+
+        host.Commands(Place(0, x, y), "wait 0.5");
+        int[] cells = piece.GetComponent<BlockMetadata>().positions;
+        for (int i = 0; i < cells.Length; i += 2)
+        {
+            Assert.True(Block(x + cells[i], y + cells[i + 1]));
+            Assert.Equal(colour, Grid.instance.nodeGrid[x + cells[i], y + cells[i + 1]].gameObj.GetComponent<SpriteRenderer>().color);
+        }
+        Assert.False(MoveItem.instance.currentGameObjs.ContainsKey(0));
+
+        GameObject second = MoveItem.instance.currentGameObjs[1];
+        Vector3 slot = second.transform.position;
+        host.Commands(Place(1, 2, 14), "wait 0.2");
+        Assert.Equal(slot, second.transform.position);
+        host.Commands(Place(1, x, y), "wait 0.2");
+        Assert.Equal(slot, second.transform.position);
+
+        (x, y) = FreeAnchor(second.GetComponent<BlockMetadata>());
+        host.Commands(Place(1, x, y), "wait 0.2");
+        GameObject third = MoveItem.instance.currentGameObjs[2];
+        (x, y) = FreeAnchor(third.GetComponent<BlockMetadata>());
+        host.Commands(Place(2, x, y), "wait 1.5");
+        Assert.Equal(3, MoveItem.instance.currentGameObjs.Values.Count(p => p.activeInHierarchy && p != third));
+    }
+
+    [Fact]
+    public void J3_AFullRowShrinksAwayForTenPointsAndLeavesAnItem()
+    {
+        Host host = Start();
+        BoardItem item = TutorialRow(host);
+
+        Assert.Equal(10, Score);
+        Assert.Equal(2, item.gridY);
+        Assert.All(Enumerable.Range(0, 10), x => Assert.False(Block(x, 2)));
+        Assert.Equal(0, Grid.instance.rowCount[2]);
+    }
+
+    [Fact]
+    public void J4_RotateSwapsEachPadPieceForItsQuarterTurn()
+    {
+        Host host = Start(TutorialDone, seed: 4);
+        host.Commands("wait 1");
+        int[] next = Enumerable.Range(0, 3).Select(i => MoveItem.instance.currentGameObjs[i].GetComponent<BlockMetadata>().nextIndex).ToArray();
+
+        host.Commands("click rotate", "wait 1");
+
+        Assert.Equal(next, Enumerable.Range(0, 3).Select(i => MoveItem.instance.currentGameObjs[i].GetComponent<BlockMetadata>().index));
+        Assert.All(MoveItem.instance.currentGameObjs.Values, p => Assert.True(p.activeInHierarchy));
+    }
+
+    [Fact]
+    public void J5_TheChickenWalksToReachableFoodAndStaysForFoodItCannotReach()
+    {
+        Host host = Start(TutorialDone);
+        host.Commands("wait 1");
+        Node start = ChickenNode;
+        Node target = Grid.instance.GetNeighbours(start).First(n => n.gridY <= start.gridY && Grid.instance.Contains(n.gridX, n.gridY));
+
+        host.Commands(Drop(Food, target.gridX, target.gridY), "wait 0.2");
+        Assert.Null(Food.transform.parent);
+        host.Commands("wait 2");
+        Assert.Same(target, ChickenNode);
+        Assert.NotNull(Food.transform.parent);
+
+        Node away = Enumerable.Range(6, 4).SelectMany(x => Enumerable.Range(1, 8).Select(y => Grid.instance.nodeGrid[x, y]))
+            .First(n => Grid.instance.Contains(n.gridX, n.gridY) && Grid.instance.Contains(n.gridX, n.gridY + 1));
+        host.Commands(Drop(Food, away.gridX, away.gridY), "wait 2");
+        Assert.Same(target, ChickenNode);
+        Assert.NotNull(Food.transform.parent);
+        Assert.True(Grid.instance.Contains(away.gridX, away.gridY));
+
+        Node taken = Enumerable.Range(0, 10).SelectMany(x => Enumerable.Range(0, 9).Select(y => Grid.instance.nodeGrid[x, y]))
+            .First(n => Block(n.gridX, n.gridY) && Grid.instance.Contains(n.gridX, n.gridY + 1));
+        host.Commands(Drop(Food, taken.gridX, taken.gridY), "wait 0.1");
+        Assert.NotNull(Food.transform.parent);
+        Assert.Same(target, ChickenNode);
+    }
+
+    [Theory]
+    [InlineData(0, "lives x3 | coins x0 | dynamite 2")]
+    [InlineData(1, "lives x2 | coins x1 | dynamite 2")]
+    [InlineData(2, "lives x2 | coins x0 | dynamite 3")]
+    public void J6_TheChickenStepsOntoAnItemNextToTheFood(int pool, string hud)
+    {
+        Host host = Start(TutorialDone);
+        host.Commands("wait 1");
+        Node start = ChickenNode;
+        Grid grid = Grid.instance;
+        // Neither the chicken nor the item may stand right above the food, where it is held when dropped.
+        (Node food, Node item) = grid.GetNeighbours(start).Where(n => n.gridY >= start.gridY && grid.Contains(n.gridX, n.gridY))
+            .SelectMany(f => grid.GetNeighbours(f).Where(i => i.gridY <= f.gridY && i != start && grid.Contains(i.gridX, i.gridY)).Select(i => (f, i)))
+            .First();
+        Item(pool, item.gridX, item.gridY);
+
+        host.Commands(Drop(Food, food.gridX, food.gridY), "wait 4");
+
+        Assert.Same(item, ChickenNode);
+        Assert.Contains(hud, host.View());
+        Assert.Equal(20, Score);
+        Assert.Empty(grid.randomGridPosition.activeBoardItems);
+        Assert.True(item.walkable);
+    }
+
+    [Fact]
+    public void J7_FoodOnTheExitTakesTheChickenOutToTheNextLevel()
+    {
+        Host host = Start(TutorialDone);
+        host.Commands("wait 1");
+        ClearBoard();
+        int[] exit = (int[])Grid.instance.randomGridPosition.exitPt1.Clone();
+        Node[,] next = Grid.instance.nodeGridTwo;
+
+        host.Commands(Drop(Food, exit[0], exit[1]), "wait 25");
+
+        Assert.Contains("Score 10 | Level 2 |", host.View());
+        Assert.Same(next, Grid.instance.nodeGrid);
+        Assert.Equal(next[0, exit[1]], ChickenNode);
+        Assert.Equal(Grid.instance.nodeGrid[4, 4].worldPosition.x + 0.25f, Camera.main.transform.position.x, 2);
+        Assert.Equal(9, Grid.instance.randomGridPosition.exitPt1[0]);
+        Assert.True(Grid.instance.nodeGridTwo[0, 0].worldPosition.x > Grid.instance.nodeGrid[9, 0].worldPosition.x);
+        Assert.True(MoveItem.instance.currentGameObjs.Values.All(p => p.activeInHierarchy));
+    }
+
+    [Fact]
+    public void J7_TheWideBoardOfLevelTenCanBeSwipedAndItsTutorialHidden()
+    {
+        Host host = Start(TutorialDone);
+        host.Commands("wait 1");
+        Set(UI, "level", 8);
+        for (int level = 8; level < 10; level++)
+        {
+            ClearBoard();
+            int[] exit = Grid.instance.randomGridPosition.exitPt1;
+            host.Commands(Drop(Food, exit[0], exit[1]), "wait 25");
+        }
+
+        Assert.Equal(10, UI.Level);
+        Assert.Equal(12, Grid.instance.gridSizeX);
+        Assert.Equal("canvasSwipeTutorial", Canvas);
+        Assert.Equal(0f, Time.timeScale);
+        host.Commands("toggle swipeToggle", "click swipeClose");
+        Assert.False(Saved().showSwipeTutorial);
+        Assert.Equal(1f, Time.timeScale);
+
+        float left = Camera.main.transform.position.x;
+        host.Commands("drag 400,600 100,600", "wait 0.2");
+        Assert.Equal(left + 1f, Camera.main.transform.position.x, 3);
+        host.Commands("drag 100,600 400,600", "wait 0.2");
+        Assert.Equal(left, Camera.main.transform.position.x, 3);
+    }
+
+    [Fact]
+    public void J8_DynamiteClearsItsSquareAndHidesWhenNoneIsLeft()
+    {
+        Host host = Start(TutorialDone, seed: 3);
+        host.Commands("wait 1");
+        for (int left = 1; left >= 0; left--)
+        {
+            Node target = Enumerable.Range(2, 6).SelectMany(x => Enumerable.Range(2, 6).Select(y => Grid.instance.nodeGrid[x, y]))
+                .First(n => n.walkable && n != ChickenNode && Grid.instance.Contains(n.gridX, n.gridY + 1) && !Neighbours(n, ChickenNode));
+            host.Commands(Drop(Dynamite, target.gridX, target.gridY), "wait 1");
+            Assert.Contains("dynamite " + left, host.View());
+            host.Commands("wait 3");
+            for (int x = target.gridX - 1; x <= target.gridX + 1; x++)
+            {
+                for (int y = target.gridY - 1; y <= target.gridY + 1; y++)
+                {
+                    Assert.False(Block(x, y));
+                }
+            }
+        }
+        Assert.False(Dynamite.activeSelf);
+    }
+
+    [Fact]
+    public void J12_PauseHidesTheInputAndStopsTimeUntilResume()
+    {
+        Host host = Start(TutorialDone);
+        host.Commands("wait 1", "click pause", "wait 1");
+
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal("pauseMenuIdle", Canvas);
+        Assert.False(Food.activeInHierarchy);
+        Assert.All(MoveItem.instance.currentGameObjs.Values, p => Assert.False(p.activeInHierarchy));
+        Assert.Contains("pausePanel: paused: Paused", host.View());
+
+        host.Commands("click resume", "wait 1");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal("canvasIdle", Canvas);
+        Assert.True(Food.activeInHierarchy && Dynamite.activeInHierarchy);
+        Assert.All(MoveItem.instance.currentGameObjs.Values, p => Assert.True(p.activeInHierarchy));
+    }
+
+    [Fact]
+    public void J13_TheTutorialLeadsFromTheFixedBoardToTheRotateHint()
+    {
+        Host host = Start();
+        host.Commands("wait 1");
+        Assert.Equal(new[] { 9, 1 }, Grid.instance.randomGridPosition.exitPt1);
+        Assert.Equal((1, 1), (ChickenNode.gridX, ChickenNode.gridY));
+        Assert.True(Block(0, 2) && Block(9, 1) && Block(4, 0) && !Block(2, 2));
+        Assert.Contains("tutorialText: " + LanguageManager.instance.langDict.tutorial1, host.View());
+
+        BoardItem item = TutorialRow(host);
+        Assert.Equal("Dyn", item.tag);
+        Assert.Contains(LanguageManager.instance.langDict.tutorial2, host.View());
+        host.Commands(Drop(Food, item.gridX - 1, 2), "wait 6");
+        Assert.Contains(LanguageManager.instance.langDict.tutorial3, host.View());
+        host.Commands(Drop(Dynamite, 8, 1), "wait 4");
+        Assert.Contains(LanguageManager.instance.langDict.tutorial4, host.View());
+        Assert.False(Block(9, 1));
+        host.Commands(Drop(Food, 9, 1));
+        for (int i = 0; i < 40 && DataStorage.gameData.showGameTutorial; i++)
+        {
+            host.Commands("wait 0.5");
+        }
+        Assert.Contains(LanguageManager.instance.langDict.tutorial5, host.View());
+
+        host.Commands("wait 9");
+        Assert.Equal(2, UI.Level);
+        Assert.False(Saved().showGameTutorial);
+        Assert.Contains("rotateBlocksPanel: attention: Attention! | rotateBlocksText: " + LanguageManager.instance.langDict.rotate_blocks, host.View());
+        Assert.DoesNotContain("tutorialPanel", host.View());
+        host.Commands("click rotateHintClose");
+        Assert.DoesNotContain("rotateBlocksPanel", host.View());
+    }
+
+    [Fact]
+    public void J16_SavedDataIsReadBackAndTheLabelsComeFromTheLanguageFile()
+    {
+        Start(new GameData { highScore = 77, totalCoins = 5, showGameTutorial = false, lang = null });
+        Assert.Equal(77, DataStorage.gameData.highScore);
+        Assert.Equal("en", DataStorage.gameData.lang);
+        string file = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Lang", "en.json"));
+        Assert.Equal(JsonUtility.FromJson<LangDict>(file).score, Engine.Objects.First(o => o.name == "scoreTitle").GetComponent<Text>().text);
+
+        string data = Path.Combine(Path.GetTempPath(), "scene-host-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(data);
+        File.WriteAllText(data + DataStorage.GAME_DATA, "{ broken");
+        Start(data: data);
+        Assert.Equal(0, DataStorage.gameData.highScore);
+        Assert.True(DataStorage.gameData.showGameTutorial);
+    }
+
+    static bool Neighbours(Node a, Node b) => Math.Abs(a.gridX - b.gridX) <= 1 && Math.Abs(a.gridY - b.gridY) <= 2;
+
+    // A free anchor where every cell of the piece is free.
+    static (int, int) FreeAnchor(BlockMetadata piece)
+    {
+        RandomGridPosition board = Grid.instance.randomGridPosition;
+        for (int i = 0; i < board.openMap.listX.Count; i++)
+        {
+            int x = board.openMap.listX[i], y = board.openMap.listY[i];
+            bool fits = true;
+            for (int k = 0; k < piece.positions.Length; k += 2)
+            {
+                fits &= Grid.instance.Contains(x + piece.positions[k], y + piece.positions[k + 1]) && x + piece.positions[k] < 10 && y + piece.positions[k + 1] < 10;
+            }
+            if (fits)
+            {
+                return (x, y);
+            }
+        }
+        throw new InvalidOperationException("no room");
+    }
+
+    // Lays a board item from its pool on a cell, as Grid.AddBoardItem does after a cleared line.
+    static void Item(int pool, int x, int y)
+    {
+        RandomGridPosition board = Grid.instance.randomGridPosition;
+        GameObject item = board.boardItemPools[pool].Get();
+        item.transform.position = Grid.instance.nodeGrid[x, y].worldPosition + GameUtils.CharDiffy;
+        item.GetComponent<BoardItem>().gridX = x;
+        item.GetComponent<BoardItem>().gridY = y;
+        board.activeBoardItems.Add(item);
+        Grid.instance.RemoveFromOpenMap(x, y);
+    }
+}
