@@ -133,20 +133,12 @@ public class GameJobsTests
     {
         Host host = Start(TutorialDone);
         host.Commands("wait 1");
-        Node start = ChickenNode;
-        Grid grid = Grid.instance;
-        // Neither the chicken nor the item may stand right above the food, where it is held when dropped.
-        (Node food, Node item) = grid.GetNeighbours(start).Where(n => n.gridY >= start.gridY && grid.Contains(n.gridX, n.gridY))
-            .SelectMany(f => grid.GetNeighbours(f).Where(i => i.gridY <= f.gridY && i != start && grid.Contains(i.gridX, i.gridY)).Select(i => (f, i)))
-            .First();
-        Item(pool, item.gridX, item.gridY);
-
-        host.Commands(Drop(Food, food.gridX, food.gridY), "wait 4");
+        Node item = Fetch(host, pool);
 
         Assert.Same(item, ChickenNode);
         Assert.Contains(hud, host.View());
         Assert.Equal(20, Score);
-        Assert.Empty(grid.randomGridPosition.activeBoardItems);
+        Assert.Empty(Grid.instance.randomGridPosition.activeBoardItems);
         Assert.True(item.walkable);
     }
 
@@ -313,15 +305,4 @@ public class GameJobsTests
         throw new InvalidOperationException("no room");
     }
 
-    // Lays a board item from its pool on a cell, as Grid.AddBoardItem does after a cleared line.
-    static void Item(int pool, int x, int y)
-    {
-        RandomGridPosition board = Grid.instance.randomGridPosition;
-        GameObject item = board.boardItemPools[pool].Get();
-        item.transform.position = Grid.instance.nodeGrid[x, y].worldPosition + GameUtils.CharDiffy;
-        item.GetComponent<BoardItem>().gridX = x;
-        item.GetComponent<BoardItem>().gridY = y;
-        board.activeBoardItems.Add(item);
-        Grid.instance.RemoveFromOpenMap(x, y);
-    }
 }

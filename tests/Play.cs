@@ -107,4 +107,42 @@ static class Play
         host.Commands(Place(0, 2, 2), "wait 1");
         return Grid.instance.randomGridPosition.activeBoardItems.Single().GetComponent<BoardItem>();
     }
+
+    // Lays a board item from a pool next to a cell next to the chicken, as Grid.AddBoardItem does after
+    // a cleared line, and feeds the chicken there; returns the item's cell.
+    public static Node Fetch(Host host, int pool)
+    {
+        Grid grid = Grid.instance;
+        Node start = ChickenNode;
+        // Neither the chicken nor the item may stand right above the food, where it is held when dropped.
+        (Node food, Node cell) = grid.GetNeighbours(start).Where(n => n.gridY >= start.gridY && grid.Contains(n.gridX, n.gridY))
+            .SelectMany(f => grid.GetNeighbours(f).Where(i => i.gridY <= f.gridY && i != start && grid.Contains(i.gridX, i.gridY)).Select(i => (f, i)))
+            .First();
+        GameObject item = grid.randomGridPosition.boardItemPools[pool].Get();
+        item.transform.position = cell.worldPosition + GameUtils.CharDiffy;
+        item.GetComponent<BoardItem>().gridX = cell.gridX;
+        item.GetComponent<BoardItem>().gridY = cell.gridY;
+        grid.randomGridPosition.activeBoardItems.Add(item);
+        grid.RemoveFromOpenMap(cell.gridX, cell.gridY);
+        host.Commands(Drop(Food, food.gridX, food.gridY), "wait 4");
+        return cell;
+    }
+
+    // No dynamite left and every free cell taken, then a move: nothing fits, the game is over.
+    public static void NoRoomLeft(Host host)
+    {
+        UI.RemoveDynamite();
+        UI.RemoveDynamite();
+        Grid grid = Grid.instance;
+        foreach (Node n in grid.nodeGrid)
+        {
+            if (grid.Contains(n.gridX, n.gridY))
+            {
+                grid.ActivateBlock(n.gridX, n.gridY, Color.white);
+            }
+        }
+        Node chicken = ChickenNode;
+        int x = chicken.gridX == 0 ? 1 : 0;
+        host.Commands(Drop(Food, x, 5));
+    }
 }
