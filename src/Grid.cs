@@ -927,14 +927,14 @@ public class Grid : MonoBehaviour
 			randomGridPosition.exitPt2 = randomGridPosition.GenerateExitPosition (Random.Range (0, 3));
 		}
 		
-		// expand grid size when resize level is reached
-		if (UIController.instance.Level == 9 || UIController.instance.Level == 10)
+		// expand grid size when the level this grid is laid out for, the next one, is a resize level
+		if (UIController.instance.Level + 1 == 9 || UIController.instance.Level + 1 == 10)
 		{
 			ResizeBoardTiles (12, crates);
 			
 			resizeGrid = true;
 		}
-		else if (UIController.instance.Level == 19 || UIController.instance.Level == 20)
+		else if (UIController.instance.Level + 1 == 19 || UIController.instance.Level + 1 == 20)
 		{
 			ResizeBoardTiles (13, crates);
 			

@@ -163,19 +163,19 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J7_TheWideBoardOfLevelTenCanBeSwipedAndItsTutorialHidden()
+    public void J7_TheWideBoardOfLevelNineCanBeSwipedAndItsTutorialHidden()
     {
         Host host = Start(TutorialDone);
         host.Commands("wait 1");
-        Set(UI, "level", 8);
-        for (int level = 8; level < 10; level++)
+        Set(UI, "level", 7);
+        for (int level = 7; level < 9; level++)
         {
             ClearBoard();
             int[] exit = Grid.instance.randomGridPosition.exitPt1;
             host.Commands(Drop(Food, exit[0], exit[1]), "wait 25");
         }
 
-        Assert.Equal(10, UI.Level);
+        Assert.Equal(9, UI.Level);
         Assert.Equal(12, Grid.instance.gridSizeX);
         Assert.Equal("canvasSwipeTutorial", Canvas);
         Assert.Equal(0f, Time.timeScale);
