@@ -191,7 +191,7 @@ namespace Example
             GameObject root = Engine.Objects.FirstOrDefault(o => o.name == panel);
             if (root != null && root.activeInHierarchy)
             {
-                IEnumerable<string> texts = root.GetComponentsInChildren<Text>().Where(t => t.text != "").Select(t => t.name + ": " + t.text);
+                IEnumerable<string> texts = root.GetComponentsInChildren<Text>().Where(t => t.text != "").Select(t => t.name + ": " + t.text.Replace("\n", " "));
                 view.AppendLine(panel + ": " + string.Join(" | ", texts));
             }
         }
@@ -199,7 +199,7 @@ namespace Example
         void GameView(StringBuilder view)
         {
             string state = UIController.instance.GetComponent<Animator>().state;
-            view.AppendLine($"{TextOf("scoreTitle")} {TextOf("score")} | {TextOf("levelTitle")} {TextOf("level")} | lives {TextOf("lives")} | coins {TextOf("coins")} | dynamite {(TextOf("dynamite") == null ? "hidden" : TextOf("dynamite"))}");
+            view.AppendLine($"{TextOf("scoreTitle")} {TextOf("score")} | {TextOf("levelTitle")} {TextOf("level")} | lives {TextOf("lives")} | coins {TextOf("coins")} | dynamite {(Engine.Objects.Any(o => o.name == "dynamite" && o.activeInHierarchy) ? TextOf("dynamite") : "hidden")}");
             view.AppendLine("canvas: " + state);
             Texts(view, "tutorialPanel");
             Texts(view, "rotateBlocksPanel");

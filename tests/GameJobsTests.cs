@@ -295,7 +295,7 @@ public class GameJobsTests
             bool fits = true;
             for (int k = 0; k < piece.positions.Length; k += 2)
             {
-                fits &= Grid.instance.Contains(x + piece.positions[k], y + piece.positions[k + 1]) && x + piece.positions[k] < 10 && y + piece.positions[k + 1] < 10;
+                fits &= x + piece.positions[k] is >= 0 and < 10 && y + piece.positions[k + 1] is >= 0 and < 10 && Grid.instance.Contains(x + piece.positions[k], y + piece.positions[k + 1]);
             }
             if (fits)
             {

@@ -104,7 +104,7 @@ static class Play
     public static BoardItem TutorialRow(Host host)
     {
         host.Commands("wait 1");
-        host.Commands(Place(0, 2, 2), "wait 1");
+        host.Commands(Place(0, 3, 2), "wait 1");
         return Grid.instance.randomGridPosition.activeBoardItems.Single().GetComponent<BoardItem>();
     }
 
