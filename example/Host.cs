@@ -31,6 +31,8 @@ namespace Example
             Social.reports.Clear();
             DataStorage.gameData = new GameData();
             WorldData.index = 0;
+            Screen.width = 550;
+            Screen.height = 1000;
             LayerMask.SetName(8, "Input");
             LayerMask.SetName(9, "Board");
             SceneManager.loader = Load;

@@ -39,7 +39,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)(Object)Engine.Clone((GameObject)(Object)original, position);
 
-        public static void Destroy(Object obj) => Engine.Destroy(obj as GameObject ?? ((Component)obj).gameObject);
+        public static void Destroy(Object obj) => Engine.Destroy((GameObject)obj);
 
         public static void DestroyImmediate(Object obj) => Destroy(obj);
 
@@ -242,7 +242,7 @@ namespace UnityEngine
             set { scale = value; }
         }
 
-        public Vector3 lossyScale => parentTransform == null ? scale : Mul(parentTransform.lossyScale, scale);
+        internal Vector3 lossyScale => parentTransform == null ? scale : Mul(parentTransform.lossyScale, scale);
 
         public Vector3 position
         {

@@ -66,8 +66,9 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 550;
-        public static int height { get; set; } = 1000;
+        // Host: the screen's size in pixels.
+        public static int width { get; set; }
+        public static int height { get; set; }
     }
 
     public class Camera : Behaviour
