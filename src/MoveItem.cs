@@ -45,7 +45,7 @@ public class MoveItem : MonoBehaviour
   int blockCount, randomNumIndex, validBlockIndex, xCheck, yCheck;
   int moveCount, moveLimit, currentBlockIndex;
 
-  int[] randomNumArray, validBlockArray = new int[16];
+  int[] randomNumArray, validBlockArray = new int[18];
   float[] inputPadXPos = new float[3], inputPadTopXPos = new float[3];
   bool drawTingz, hitObj, returnToInputPad, canPlaceFood, canPlaceDynamite;
   bool[] activeBlockState = new bool[3];

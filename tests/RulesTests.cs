@@ -69,6 +69,19 @@ public class RulesTests
     }
 
     [Fact]
+    public void TheThreeByThreeSquareFillsAllNineCells()
+    {
+        Host host = Start();
+        host.Commands("wait 1");
+        Assert.Equal(10, MoveItem.instance.currentGameObjs[2].GetComponent<BlockMetadata>().index);
+
+        host.Commands(Place(2, 6, 6), "wait 0.5");
+
+        Assert.All(Enumerable.Range(5, 3).SelectMany(x => Enumerable.Range(5, 3).Select(y => (x, y))), c => Assert.True(Block(c.x, c.y)));
+        Assert.Empty(Engine.errors);
+    }
+
+    [Fact]
     public void APieceDroppedOverTheChickenGoesBack()
     {
         Host host = Start(TutorialDone);
