@@ -348,20 +348,23 @@ public class RandomGridPosition
     public void SetRandomBlockLimit()
     {
         // Enemy count by level: none up to level 5, two for 6–10, three for 11–15, four for 16–20,
-        // five beyond that.
-        if (UIController.instance.Level <= 5)
+        // five beyond that. The board is laid out before the level counter moves on, so it is for
+        // the next level (at the start, level 2 stands for level 1: neither has enemies).
+        int level = UIController.instance.Level + 1;
+
+        if (level <= 5)
         {
             enemyLimit = 0;
         }
-        else if (UIController.instance.Level <= 10 && UIController.instance.Level > 5)
+        else if (level <= 10 && level > 5)
         {
             enemyLimit = 2;
         }
-        else if (UIController.instance.Level <= 15 && UIController.instance.Level > 10)
+        else if (level <= 15 && level > 10)
         {
             enemyLimit = 3;
         }
-        else if (UIController.instance.Level <= 20 && UIController.instance.Level > 15)
+        else if (level <= 20 && level > 15)
         {
             enemyLimit = 4;
         }

@@ -182,6 +182,7 @@ public class GameJobsTests
         host.Commands("toggle swipeToggle", "click swipeClose");
         Assert.False(Saved().showSwipeTutorial);
         Assert.Equal(1f, Time.timeScale);
+        Assert.All(MoveItem.instance.currentGameObjs.Values, p => Assert.True(p.activeInHierarchy));
 
         float left = Camera.main.transform.position.x;
         host.Commands("drag 400,600 100,600", "wait 0.2");

@@ -10,15 +10,18 @@ using static Play;
 public class MoreJobsTests
 {
     [Theory]
-    [InlineData(5)] // a walker
+    [InlineData(3)] // a walker
     [InlineData(1)] // a ground monster
     public void J9_FromLevelSixEnemiesAppearWanderAndCostLivesUntilTheGameIsOver(int seed)
     {
         Host host = Start(TutorialDone, seed);
         host.Commands("wait 1");
-        Set(UI, "level", 6);
+        Set(UI, "level", 5);
+        ClearBoard();
+        int[] exit = Grid.instance.randomGridPosition.exitPt1;
+        host.Commands(Drop(Food, exit[0], exit[1]), "wait 25");
+        Assert.Equal(6, UI.Level);
         RandomGridPosition board = Grid.instance.randomGridPosition;
-        board.SetRandomBlockLimit();
         Node taken = Grid.instance.nodeGrid.Cast<Node>().First(n => Block(n.gridX, n.gridY) && n.gridY < 9 && Grid.instance.Contains(n.gridX, n.gridY + 1));
         for (int move = 0; move < 8; move++)
         {
