@@ -243,7 +243,7 @@ namespace Example
             {
                 marks[chicken] = 'P';
             }
-            view.AppendLine($"board {grid.gridSizeX} x {grid.gridSizeY}, exit ({rgp.exitPt1[0]}, {rgp.exitPt1[1]})");
+            view.AppendLine($"board {grid.gridSizeX} x {grid.gridSizeY}, exit ({rgp.exitPt1[0]}, {rgp.exitPt1[1]}), screen from column {(Camera.main.ViewportToWorldPoint(Vector3.zero).x - grid.nodeGrid[0, 0].worldPosition.x) / grid.NodeDiameter + 0.5f:0.0}");
             for (int y = grid.gridSizeY - 1; y >= 0; y--)
             {
                 var row = new StringBuilder();
