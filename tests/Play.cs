@@ -128,11 +128,9 @@ static class Play
         return cell;
     }
 
-    // No dynamite left and every free cell taken, then a move: nothing fits, the game is over.
-    public static void NoRoomLeft(Host host)
+    // Takes every free cell.
+    public static void FillBoard()
     {
-        UI.RemoveDynamite();
-        UI.RemoveDynamite();
         Grid grid = Grid.instance;
         foreach (Node n in grid.nodeGrid)
         {
@@ -141,6 +139,14 @@ static class Play
                 grid.ActivateBlock(n.gridX, n.gridY, Color.white);
             }
         }
+    }
+
+    // No dynamite left and every free cell taken, then a move: nothing fits, the game is over.
+    public static void NoRoomLeft(Host host)
+    {
+        UI.RemoveDynamite();
+        UI.RemoveDynamite();
+        FillBoard();
         Node chicken = ChickenNode;
         int x = chicken.gridX == 0 ? 1 : 0;
         host.Commands(Drop(Food, x, 5));

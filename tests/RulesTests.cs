@@ -124,13 +124,7 @@ public class RulesTests
     {
         Start(TutorialDone);
         Grid grid = Grid.instance;
-        foreach (Node n in grid.nodeGrid)
-        {
-            if (grid.Contains(n.gridX, n.gridY))
-            {
-                grid.ActivateBlock(n.gridX, n.gridY, Color.white);
-            }
-        }
+        FillBoard();
         grid.DynamiteClear(9, 0);
 
         foreach (Node n in grid.nodeGrid)
@@ -149,13 +143,7 @@ public class RulesTests
         Grid grid = Grid.instance;
         RandomGridPosition board = grid.randomGridPosition;
         MoveItem.instance.currentGameObjs = new Dictionary<int, GameObject> { { 0, Get<GameObject[]>(MoveItem.instance, "blocks")[6] } };
-        foreach (Node n in grid.nodeGrid)
-        {
-            if (grid.Contains(n.gridX, n.gridY))
-            {
-                grid.ActivateBlock(n.gridX, n.gridY, Color.white);
-            }
-        }
+        FillBoard();
         int row = ChickenNode.gridY == 9 ? 8 : 9;
         for (int x = 6; x < 10; x++)
         {
