@@ -120,6 +120,26 @@ public class RulesTests
     }
 
     [Fact]
+    public void DynamiteTakesTheEnemiesInItsBlastAway()
+    {
+        Host host = Start(TutorialDone);
+        host.Commands("wait 1");
+        ClearBoard();
+        Grid.instance.randomGridPosition.enemyLimit = 2;
+        Grid.instance.AddEnemy();
+        host.Commands("wait 8");
+        GameObject enemy = Grid.instance.randomGridPosition.activeEnemies.Single();
+        Node cell = Grid.instance.NodeFromWorldPoint(enemy.transform.position - GameUtils.CharDiffy);
+        int x = cell.gridX == 0 ? 1 : cell.gridX - 1;
+
+        host.Commands(Drop(Dynamite, x, cell.gridY), "wait 3");
+
+        Assert.Empty(Grid.instance.randomGridPosition.activeEnemies);
+        Assert.False(enemy.activeSelf);
+        Assert.True(cell.walkable);
+    }
+
+    [Fact]
     public void DynamiteAtTheBoardsEdgeClearsTheSquareShiftedIn()
     {
         Start(TutorialDone);
