@@ -59,15 +59,14 @@ namespace Example
             Engine.Step();
         }
 
-        public void Frames(int count)
+        // Steps the frames of S seconds of game time.
+        public void Wait(float seconds)
         {
-            for (int i = 0; i < count; i++)
+            for (int i = (int)Math.Ceiling(seconds / Engine.step - 1e-3); i > 0; i--)
             {
                 Engine.Step();
             }
         }
-
-        public void Wait(float seconds) => Frames((int)Math.Ceiling(seconds / Engine.step - 1e-3));
 
         // Runs one command line; false when it is not understood.
         public bool Run(string line)
