@@ -177,14 +177,15 @@ public abstract class Unit : MonoBehaviour
 
     private void Lerper(ref Vector3 currentWaypoint, ref bool lerpX, ref bool lerpY)
     {
-        if (currentWaypoint.y > transform.position.y)
+        bool onRow = Mathf.Approximately(currentWaypoint.y, transform.position.y);
+        if (!onRow && currentWaypoint.y > transform.position.y)
         {
             BackAnim();
 
             lerpY = true;
             lerpX = false;
         }
-        else if (currentWaypoint.y < transform.position.y)
+        else if (!onRow && currentWaypoint.y < transform.position.y)
         {
             FrontAnim();
 

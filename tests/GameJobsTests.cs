@@ -163,6 +163,24 @@ public class GameJobsTests
     }
 
     [Fact]
+    public void J7_OnTheNextBoardTheChickenStillWalksOntoFoodWhoseLastStepIsAlongARow()
+    {
+        Host host = Start(TutorialDone);
+        host.Commands("wait 1");
+        ClearBoard();
+        int[] exit = Grid.instance.randomGridPosition.exitPt1;
+        host.Commands(Drop(Food, exit[0], exit[1]), "wait 25");
+        ClearBoard();
+        Node start = ChickenNode;
+        int y = start.gridY > 0 ? start.gridY - 1 : start.gridY + 1;
+        Grid.instance.ActivateBlock(1, start.gridY, Color.white);
+
+        host.Commands(Drop(Food, 1, y), "wait 4");
+
+        Assert.Equal((1, y), (ChickenNode.gridX, ChickenNode.gridY));
+    }
+
+    [Fact]
     public void J7_TheWideBoardOfLevelNineCanBeSwipedAndItsTutorialHidden()
     {
         Host host = Start(TutorialDone);
