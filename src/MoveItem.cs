@@ -252,6 +252,7 @@ public class MoveItem : MonoBehaviour
         movementXDiff = currentTranny.GetComponent<BlockMetadata>().xCenter * 0.5f;
         currentTranny.localScale = blockMovementScale;
         BlockShadowShift(1f);
+        inputPadLowerBounds = RevCanvasToWorld(new Vector2(inputPadXPos[0], 1f)).x;
         currentBlockIndex = BlockPosFromWorldPt(currentTranny.position.x);
         objMoveDiff = 1f;
       }

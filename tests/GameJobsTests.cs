@@ -183,7 +183,7 @@ public class GameJobsTests
     [Fact]
     public void J7_TheWideBoardOfLevelNineCanBeSwipedAndItsTutorialHidden()
     {
-        Host host = Start(TutorialDone);
+        Host host = Start(TutorialDone, seed: 3);
         host.Commands("wait 1");
         Set(UI, "level", 7);
         for (int level = 7; level < 9; level++)
@@ -205,6 +205,9 @@ public class GameJobsTests
         float left = Camera.main.transform.position.x;
         host.Commands("drag 400,600 100,600", "wait 0.2");
         Assert.Equal(left + 1f, Camera.main.transform.position.x, 3);
+        ClearBoard();
+        host.Commands(Place(1, 6, 5), "wait 1");
+        Assert.Equal(new[] { 0, 2 }, MoveItem.instance.currentGameObjs.Keys.OrderBy(k => k));
         host.Commands("drag 100,600 400,600", "wait 0.2");
         Assert.Equal(left, Camera.main.transform.position.x, 3);
     }
