@@ -220,28 +220,29 @@ namespace Example
             Grid grid = Grid.instance;
             RandomGridPosition rgp = grid.randomGridPosition;
             var marks = new Dictionary<Node, char>();
+            // Marks the cell an object stands on; one that lies off the current board (left on the old one) is left out.
+            void Mark(GameObject o, char mark)
+            {
+                Node n = grid.NodeFromWorldPoint(o.transform.position - GameUtils.CharDiffy);
+                if (n != null)
+                {
+                    marks[n] = mark;
+                }
+            }
             foreach (GameObject item in rgp.activeBoardItems)
             {
-                marks[grid.NodeFromWorldPoint(item.transform.position - GameUtils.CharDiffy)] = item.tag == "Coin" ? 'c' : item.tag == "Life" ? 's' : 'd';
+                Mark(item, item.tag == "Coin" ? 'c' : item.tag == "Life" ? 's' : 'd');
             }
             foreach (GameObject enemy in rgp.activeEnemies)
             {
-                Node n = grid.NodeFromWorldPoint(enemy.transform.position - GameUtils.CharDiffy);
-                if (n != null)
-                {
-                    marks[n] = 'E';
-                }
+                Mark(enemy, 'E');
             }
             GameObject food = Engine.Objects.FirstOrDefault(o => o.tag == "Food" && o.transform.parent == null && o.activeInHierarchy);
             if (food != null)
             {
-                marks[grid.NodeFromWorldPoint(food.transform.position - GameUtils.CharDiffy)] = 'F';
+                Mark(food, 'F');
             }
-            Node chicken = grid.NodeFromWorldPoint(Player.instance.transform.position - GameUtils.CharDiffy);
-            if (chicken != null)
-            {
-                marks[chicken] = 'P';
-            }
+            Mark(Player.instance.gameObject, 'P');
             view.AppendLine($"board {grid.gridSizeX} x {grid.gridSizeY}, exit ({rgp.exitPt1[0]}, {rgp.exitPt1[1]}), screen from column {(Camera.main.ViewportToWorldPoint(Vector3.zero).x - grid.nodeGrid[0, 0].worldPosition.x) / grid.NodeDiameter + 0.5f:0.0}");
             for (int y = grid.gridSizeY - 1; y >= 0; y--)
             {

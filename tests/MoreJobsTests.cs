@@ -83,6 +83,14 @@ public class MoreJobsTests
 
         new Host(1, Application.persistentDataPath).Load("Store");
         Assert.Equal("8", Engine.Objects.Single(o => o.name == "coins").GetComponent<Text>().text);
+
+        host = Start(data: Application.persistentDataPath);
+        host.Commands("wait 1");
+        NoRoomLeft(host);
+        host.Commands("wait 1.5");
+        Assert.Contains("gameOverPanel: gameOver: " + LanguageManager.instance.langDict.game_over, host.View());
+        Assert.DoesNotContain(LanguageManager.instance.langDict.new_high_score, host.View());
+        Assert.Equal(20, Saved().highScore);
     }
 
     [Fact]

@@ -70,7 +70,7 @@ static class Play
     // The finger that drops food or dynamite on cell (x, y): the marker shows a little over a cell above it.
     public static string Drop(GameObject item, int x, int y) => $"drag {Point(item.transform.position)} cell:{x},{y - 1}";
 
-    // The finger that lands a piece's anchor on cell (x, y): the piece floats two cells above it, its middle on it.
+    // The finger that lands a piece's anchor on cell (x, y): the anchor lies two rows above it, the piece's middle over it.
     public static string Place(int slot, int x, int y)
     {
         float xCenter = MoveItem.instance.currentGameObjs[slot].GetComponent<BlockMetadata>().xCenter;
