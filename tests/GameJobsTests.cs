@@ -167,9 +167,7 @@ public class GameJobsTests
     {
         Host host = Start(TutorialDone);
         host.Commands("wait 1");
-        ClearBoard();
-        int[] exit = Grid.instance.randomGridPosition.exitPt1;
-        host.Commands(Drop(Food, exit[0], exit[1]), "wait 25");
+        WalkOut(host);
         ClearBoard();
         Node start = ChickenNode;
         int y = start.gridY > 0 ? start.gridY - 1 : start.gridY + 1;
@@ -186,12 +184,8 @@ public class GameJobsTests
         Host host = Start(TutorialDone, seed: 3);
         host.Commands("wait 1");
         Set(UI, "level", 7);
-        for (int level = 7; level < 9; level++)
-        {
-            ClearBoard();
-            int[] exit = Grid.instance.randomGridPosition.exitPt1;
-            host.Commands(Drop(Food, exit[0], exit[1]), "wait 25");
-        }
+        WalkOut(host);
+        WalkOut(host);
 
         Assert.Equal(9, UI.Level);
         Assert.Equal(12, Grid.instance.gridSizeX);

@@ -17,9 +17,7 @@ public class MoreJobsTests
         Host host = Start(TutorialDone, seed);
         host.Commands("wait 1");
         Set(UI, "level", 5);
-        ClearBoard();
-        int[] exit = Grid.instance.randomGridPosition.exitPt1;
-        host.Commands(Drop(Food, exit[0], exit[1]), "wait 25");
+        WalkOut(host);
         Assert.Equal(6, UI.Level);
         RandomGridPosition board = Grid.instance.randomGridPosition;
         Node taken = Grid.instance.nodeGrid.Cast<Node>().First(n => Block(n.gridX, n.gridY) && n.gridY < 9 && Grid.instance.Contains(n.gridX, n.gridY + 1));

@@ -100,6 +100,14 @@ static class Play
         }
     }
 
+    // Clears the board and drops the food on the exit: the chicken walks out to the next level.
+    public static void WalkOut(Host host)
+    {
+        ClearBoard();
+        int[] exit = Grid.instance.randomGridPosition.exitPt1;
+        host.Commands(Drop(Food, exit[0], exit[1]), "wait 25");
+    }
+
     // The first tutorial step: piece 0 completes row 2; returns the cell of the item it leaves.
     public static BoardItem TutorialRow(Host host)
     {
