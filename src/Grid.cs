@@ -247,8 +247,16 @@ public class Grid : MonoBehaviour
 
 		if (ActiveEnemyCount () < randomGridPosition.enemyLimit && randomGridPosition.enemyPools [randomInt].NotEmpty () && UIController.instance.DynamiteCount > 0) 
 			{
+			int poolIndex = randomInt;
+
 			StartCoroutine (GameUtils.ExecuteAfterDelay (Random.Range (3, 8), () => 
 			{
+				// enemies added during the delay count against the limit and the pool too
+				if (ActiveEnemyCount () >= randomGridPosition.enemyLimit || !randomGridPosition.enemyPools [poolIndex].NotEmpty ())
+				{
+					return;
+				}
+
 				int[] pos = randomGridPosition.openMap.GetRandom();
 				
 				randomGridPosition.openMap.Remove (pos [1] * gridSizeX + pos [0]);
@@ -258,7 +266,7 @@ public class Grid : MonoBehaviour
 				
 				GameUtils.PlaySound(miniExplosionSound, explosionEnemy.transform.position);
 				
-				utilGo = randomGridPosition.enemyPools[randomInt].Get();
+				utilGo = randomGridPosition.enemyPools[poolIndex].Get();
 				
 				if (utilGo.GetComponent<Enemy>() != null)
 				{
@@ -524,6 +532,7 @@ public class Grid : MonoBehaviour
 			nodeGridTwo[x,y].worldPosition = worldPoint;
 			nodeGridTwo[x,y].gameObj.transform.position = blockTile;
 			nodeGridTwo[x,y].gameObj.SetActive(false);
+			nodeGridTwo[x,y].gameObj.transform.localScale = blockPrefabScale;
 			nodeGridTwo[x,y].flatTile.transform.position = worldPoint;
 		}
 		else
@@ -717,6 +726,10 @@ public class Grid : MonoBehaviour
 					UIController.instance.TutorialStep2(utilVec + Vector3.right * nodeDiameter);
 				}
 			}
+			else
+			{
+				AddToOpenMap(x,y);
+			}
 		}
 		else
 		{
@@ -733,6 +746,12 @@ public class Grid : MonoBehaviour
 		
 		for (int i = 0; i < gridSizeX; i++)
 		{
+			// the cell of a column cleared by the same block is already cleared
+			if (columnCount [i] == 0)
+			{
+				continue;
+			}
+
 			StartCoroutine(Deactivate(nodeGrid[i, val]));
 			
 			if (i == itemPt)
@@ -761,6 +780,12 @@ public class Grid : MonoBehaviour
 		
 		for (int i = 0; i < gridSizeY; i++)
 		{
+			// the cell of a row cleared by the same block is already cleared
+			if (rowCount [i] == 0)
+			{
+				continue;
+			}
+
 			StartCoroutine(Deactivate(nodeGrid[val, i]));
 			
 			if (i == itemPt)

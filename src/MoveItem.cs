@@ -337,13 +337,17 @@ public class MoveItem : MonoBehaviour
         }
 
         Color cellColour = currentTranny.GetChild(0).GetChild(0).GetComponent<SpriteRenderer>().color;
+        int clearedRows = 0, clearedColumns = 0;
         for (int i = 0; i < validBlockIndex; i += 2) {
           grid.ActivateBlock(validBlockArray[i + 1], validBlockArray[i], cellColour);
-          if (grid.CheckRow(validBlockArray[i])) {
+          // A row or column this block has cleared took a cell from each line across it; that cell still counts there.
+          if (grid.rowCount[validBlockArray[i]] + clearedColumns == grid.gridSizeX) {
             grid.ClearRow(validBlockArray[i]);
+            clearedRows++;
           }
-          else if (grid.CheckColumn(validBlockArray[i + 1])) {
+          if (grid.columnCount[validBlockArray[i + 1]] + clearedRows == grid.gridSizeY) {
             grid.ClearColumn(validBlockArray[i + 1]);
+            clearedColumns++;
           }
         }
         validBlockIndex = 0;
@@ -367,6 +371,7 @@ public class MoveItem : MonoBehaviour
         }
         else {
           StartCoroutine(LerpItemToOrigPos());
+          return;
         }
         break;
       case ObjectType.Dynamite:
@@ -463,8 +468,8 @@ public class MoveItem : MonoBehaviour
     node = grid.NodeFromWorldPoint(food.transform.position - GameUtils.CharDiffy);
     grid.AddToOpenMap(node.gridX, node.gridY);
 
-    while (food.transform.localPosition != startPos) {
-      food.transform.localPosition = Vector3.MoveTowards(currentTranny.localPosition, startPos, 50000 * Time.deltaTime);
+    while (food.transform.localPosition != foodStartPos) {
+      food.transform.localPosition = Vector3.MoveTowards(food.transform.localPosition, foodStartPos, 50000 * Time.deltaTime);
       yield return null;
     }
 

@@ -67,5 +67,6 @@ public class PathRequestManager : MonoBehaviour
 	{
 		isProcessingPath = false;
 		currentPathRequest.failureCB ();
+		TryProcessNext ();
 	}
 }

@@ -54,18 +54,17 @@ public class RandomGridPosition
         boardItemPools = new ObjectPool[boardItems.Length];
         enemyPools = new ObjectPool[enemies.Length];
 
-        // Each pool is set up with Initiate(2, prefab). Enemy pools are made in the same loop, so
-        // only enemy indexes below boardItems.Length get one.
+        // Each pool is set up with Initiate(2, prefab).
         for (int i = 0; i < boardItems.Length; i++)
         {
             boardItemPools[i] = ObjectPool.Set(boardItems[i]);
             boardItemPools[i].Initiate(2, boardItems[i]);
+        }
 
-            if (i < enemies.Length)
-            {
-                enemyPools[i] = ObjectPool.Set(enemies[i]);
-                enemyPools[i].Initiate(2, enemies[i]);
-            }
+        for (int i = 0; i < enemies.Length; i++)
+        {
+            enemyPools[i] = ObjectPool.Set(enemies[i]);
+            enemyPools[i].Initiate(2, enemies[i]);
         }
 
         activeBoardItems = new List<GameObject>(5);

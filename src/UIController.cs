@@ -113,7 +113,7 @@ public class UIController : MonoBehaviour
         backgroundYBounds = background.GetComponent<SpriteRenderer>().sprite.bounds.size.y;
 
 
-        backgroundStartPt = bottomLeft + new Vector3(-backgroundXBounds * 0.5f, -backgroundXBounds * 0.5f, 1);
+        backgroundStartPt = bottomLeft + new Vector3(-backgroundXBounds * 0.5f, -backgroundYBounds * 0.5f, 1);
 
 
         backgrounds = new GameObject[40];
@@ -173,7 +173,6 @@ public class UIController : MonoBehaviour
         }
 
 
-        DataStorage.gameData.askForRating = true;
         // Rating function
         if (DataStorage.gameData.askForRating)
         {
@@ -404,7 +403,7 @@ public class UIController : MonoBehaviour
             aS.enabled = true;
         }
 
-        while (!Mathf.Approximately(start, end))
+        while (interval < 0f ? start > end : start < end)
         {
             yield return new WaitForSeconds(.3f);
             aS.volume = start;

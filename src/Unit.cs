@@ -46,7 +46,7 @@ public abstract class Unit : MonoBehaviour
 
         // So that the 3 sprites render in proper order.
         originalSortOrder = new int[srs.Length - 1];
-        for (int i = 0; i < originalSortOrder.Length - 1; i++)
+        for (int i = 0; i < originalSortOrder.Length; i++)
         {
             originalSortOrder[i] = srs[i].sortingOrder;
         }

@@ -28,6 +28,10 @@ public class GameJobsTests
         Assert.Equal(3, slots.Length);
         Assert.True(slots[0] < slots[1] && slots[1] < slots[2] && slots[2] < Screen.width);
         Assert.Contains("Score 0 | Level 1 | lives x2 | coins x0 | dynamite 2", host.View());
+        Assert.All(grid.randomGridPosition.boardItemPools.Concat(grid.randomGridPosition.enemyPools), pool => Assert.True(pool != null));
+        SpriteRenderer[] chicken = Enumerable.Range(0, 3).Select(i => Player.instance.transform.GetChild(i).GetComponent<SpriteRenderer>()).ToArray();
+        Assert.Equal(chicken[0].sortingOrder + 1, chicken[1].sortingOrder);
+        Assert.Equal(chicken[1].sortingOrder, chicken[2].sortingOrder);
 
         string[] language = typeof(LangDict).GetFields().Select(f => (string)f.GetValue(LanguageManager.instance.langDict)).ToArray();
         foreach (FieldInfo f in typeof(GameLang).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
@@ -85,6 +89,39 @@ public class GameJobsTests
     }
 
     [Fact]
+    public void J3_APieceThatCompletesARowAndAColumnClearsBoth()
+    {
+        Host host = Start(TutorialDone);
+        host.Commands("wait 1");
+        ClearBoard();
+        int[] cells = MoveItem.instance.currentGameObjs[0].GetComponent<BlockMetadata>().positions;
+        // The anchor lies right of the chicken; the row and the column through the piece's first cell are filled but for the piece.
+        int x = 9 - cells.Where((v, k) => k % 2 == 0).Max(), y = 5;
+        int row = y + cells[1], column = x + cells[0];
+        bool OfPiece(int cx, int cy) => Enumerable.Range(0, cells.Length / 2).Any(k => x + cells[2 * k] == cx && y + cells[2 * k + 1] == cy);
+        for (int i = 0; i < 10; i++)
+        {
+            if (!OfPiece(i, row) && Grid.instance.nodeGrid[i, row] != ChickenNode)
+            {
+                Grid.instance.ActivateBlock(i, row, Color.white);
+            }
+            if (!OfPiece(column, i) && i != row)
+            {
+                Grid.instance.ActivateBlock(column, i, Color.white);
+            }
+        }
+        Assert.NotEqual(row, ChickenNode.gridY);
+
+        host.Commands(Place(0, x, y), "wait 1");
+
+        Assert.Equal(20, Score);
+        Assert.All(Enumerable.Range(0, 10), i => Assert.False(Block(i, row) || Block(column, i)));
+        Assert.Equal(0, Grid.instance.rowCount[row]);
+        Assert.Equal(0, Grid.instance.columnCount[column]);
+        Assert.All(Grid.instance.rowCount.Concat(Grid.instance.columnCount), count => Assert.True(count >= 0));
+    }
+
+    [Fact]
     public void J4_RotateSwapsEachPadPieceForItsQuarterTurn()
     {
         Host host = Start(TutorialDone, seed: 4);
@@ -117,6 +154,18 @@ public class GameJobsTests
         Assert.Same(target, ChickenNode);
         Assert.NotNull(Food.transform.parent);
         Assert.True(Grid.instance.Contains(away.gridX, away.gridY));
+
+        // A piece touched on the frame after the drop, before the path has failed: the food still goes back to its own slot.
+        Vector3 slot = Food.transform.position;
+        Vector2 finger = Host.ScreenPoint(Food.transform.position), cell = Host.ScreenPoint(Grid.instance.nodeGrid[away.gridX, away.gridY - 1].worldPosition);
+        Vector2 piece = Host.ScreenPoint(MoveItem.instance.currentGameObjs[0].transform.position);
+        foreach ((Vector2 at, TouchPhase phase) in new[] { (finger, TouchPhase.Began), (cell, TouchPhase.Moved), (cell, TouchPhase.Ended), (piece, TouchPhase.Began), (piece, TouchPhase.Ended) })
+        {
+            Input.SetTouches(new Touch { position = at, phase = phase });
+            Engine.Step();
+        }
+        host.Commands("wait 1");
+        Assert.Equal(slot, Food.transform.position);
 
         Node taken = Enumerable.Range(0, 10).SelectMany(x => Enumerable.Range(0, 9).Select(y => Grid.instance.nodeGrid[x, y]))
             .First(n => Block(n.gridX, n.gridY) && Grid.instance.Contains(n.gridX, n.gridY + 1));

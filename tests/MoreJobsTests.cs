@@ -20,10 +20,11 @@ public class MoreJobsTests
         WalkOut(host);
         Assert.Equal(6, UI.Level);
         RandomGridPosition board = Grid.instance.randomGridPosition;
-        Node taken = Grid.instance.nodeGrid.Cast<Node>().First(n => Block(n.gridX, n.gridY) && n.gridY < 9 && Grid.instance.Contains(n.gridX, n.gridY + 1));
+        // Food on a free cell the walled-in chicken cannot reach is a move that leaves it where it is.
+        Node away = Grid.instance.nodeGrid.Cast<Node>().First(n => n.gridX > 5 && Grid.instance.Contains(n.gridX, n.gridY));
         for (int move = 0; move < 8; move++)
         {
-            host.Commands(Drop(Food, taken.gridX, taken.gridY), "wait 0.1");
+            host.Commands(Drop(Food, away.gridX, away.gridY), "wait 0.1");
         }
         host.Commands("wait 7.5");
 

@@ -149,7 +149,7 @@ static class Play
         }
     }
 
-    // No dynamite left and every free cell taken, then a move: nothing fits, the game is over.
+    // No dynamite left and every free cell but one taken, then food on that one: nothing fits, the game is over.
     public static void NoRoomLeft(Host host)
     {
         UI.RemoveDynamite();
@@ -157,6 +157,8 @@ static class Play
         FillBoard();
         Node chicken = ChickenNode;
         int x = chicken.gridX == 0 ? 1 : 0;
+        Grid.instance.nodeGrid[x, 5].walkable = true;
+        Grid.instance.AddToOpenMap(x, 5);
         host.Commands(Drop(Food, x, 5));
     }
 }

@@ -64,8 +64,26 @@ public class RulesTests
         grid.ActivateBlock(8, 3, Color.white);
         grid.ActivateBlock(8, 5, Color.white);
         PathRequestManager.RequestPath(Player.instance.transform.position, grid.nodeGrid[8, 4].worldPosition, (p, ok) => path = null, () => failed = true);
+        // A request queued behind the failing one is still answered.
+        PathRequestManager.RequestPath(Player.instance.transform.position, grid.nodeGrid[8, 8].worldPosition, (p, ok) => path = p, () => path = null);
         Engine.Step();
         Assert.True(failed);
+        Engine.Step();
+        Assert.Equal(grid.nodeGrid[8, 8].worldPosition + GameUtils.CharDiffy, path.Last());
+    }
+
+    [Fact]
+    public void EveryEnemyGetsAPoolThoughThereAreFewerBoardItems()
+    {
+        Start(TutorialDone);
+        GameObject enemy = new GameObject("enemy");
+        enemy.AddComponent<CharIndex>().index = 1;
+        var board = new RandomGridPosition(10, 10, new[] { new GameObject("item") }, new[] { enemy, enemy });
+        board.activeEnemies.Add(enemy);
+
+        board.RecycleActiveEnemies();
+
+        Assert.Equal(3, board.enemyPools[1].Count);
     }
 
     [Fact]

@@ -18,10 +18,10 @@ namespace Boss.Utils
 
 		public static ObjectPool Set(GameObject prefab) 
 		{
-			// Create an object pool
+			// Create an object pool, kept on a hidden copy of the prefab
 			var obj = Instantiate(prefab.gameObject);
 			var pool = obj.AddComponent<ObjectPool>();
-			Destroy(obj);
+			obj.SetActive(false);
 			return pool;
 		}
 
