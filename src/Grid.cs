@@ -661,14 +661,16 @@ public class Grid : MonoBehaviour
 		randomGridPosition.openMap.Remove (y * gridSizeX + x);
 	}
 
-	public bool CheckRow(int index)
+	// a column cleared by the same block took a cell from the row, which still counts as filled
+	public bool CheckRow(int index, int clearedColumns)
 	{
-		return rowCount [index] == gridSizeX;
+		return rowCount [index] + clearedColumns == gridSizeX;
 	}
 	
-	public bool CheckColumn(int index)
+	// a row cleared by the same block took a cell from the column, which still counts as filled
+	public bool CheckColumn(int index, int clearedRows)
 	{
-		return columnCount [index] == gridSizeY;
+		return columnCount [index] + clearedRows == gridSizeY;
 	}
 
 	private void AddBoardItem(int x, int y)

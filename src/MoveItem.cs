@@ -340,12 +340,11 @@ public class MoveItem : MonoBehaviour
         int clearedRows = 0, clearedColumns = 0;
         for (int i = 0; i < validBlockIndex; i += 2) {
           grid.ActivateBlock(validBlockArray[i + 1], validBlockArray[i], cellColour);
-          // A row or column this block has cleared took a cell from each line across it; that cell still counts there.
-          if (grid.rowCount[validBlockArray[i]] + clearedColumns == grid.gridSizeX) {
+          if (grid.CheckRow(validBlockArray[i], clearedColumns)) {
             grid.ClearRow(validBlockArray[i]);
             clearedRows++;
           }
-          if (grid.columnCount[validBlockArray[i + 1]] + clearedRows == grid.gridSizeY) {
+          if (grid.CheckColumn(validBlockArray[i + 1], clearedRows)) {
             grid.ClearColumn(validBlockArray[i + 1]);
             clearedColumns++;
           }
