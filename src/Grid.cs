@@ -114,7 +114,7 @@ public class Grid : MonoBehaviour
 	{
 		GameObject charPrefab = (GameObject)Resources.Load (DataStorage.gameData.currentChar, typeof(GameObject));
 		
-		chickn = Instantiate (charPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+		chickn = Instantiate (charPrefab, Vector3.zero, Quaternion.identity);
 
 		Sprite crateSprite = (Sprite)Resources.Load (WorldData.crates[WorldData.index], typeof(Sprite));
 
@@ -153,10 +153,10 @@ public class Grid : MonoBehaviour
 		columnCount = new int[gridSizeX];
 		
 		// Exit Star Init
-		exitStar = Instantiate (exit, Vector3.zero, Quaternion.identity) as GameObject;
+		exitStar = Instantiate (exit, Vector3.zero, Quaternion.identity);
 		exitStar.SetActive (false);
 
-		exitStarTwo = Instantiate (exit, Vector3.zero, Quaternion.identity) as GameObject;
+		exitStarTwo = Instantiate (exit, Vector3.zero, Quaternion.identity);
 		exitStarTwo.SetActive (false);
 		
 		// Exit Flat Tile Arrays
@@ -165,15 +165,15 @@ public class Grid : MonoBehaviour
 		
 		for (int i = 0; i < 4; i++)
 		{
-			exitFlatTiles1 [i] = Instantiate (flatTile, Vector3.zero, Quaternion.identity) as GameObject;
+			exitFlatTiles1 [i] = Instantiate (flatTile, Vector3.zero, Quaternion.identity);
 			exitFlatTiles1 [i].SetActive (false);
 			
-			exitFlatTiles2 [i] = Instantiate (flatTile, Vector3.zero, Quaternion.identity) as GameObject;
+			exitFlatTiles2 [i] = Instantiate (flatTile, Vector3.zero, Quaternion.identity);
 			exitFlatTiles2 [i].SetActive (false);
 		}
 
 		// Explosion sprite
-		explosionEnemy = Instantiate (explosionPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+		explosionEnemy = Instantiate (explosionPrefab, Vector3.zero, Quaternion.identity);
 		
 		explosionEnemy.transform.localScale = new Vector3 (0.9f, 0.9f, 1.0f);
 		
@@ -537,8 +537,8 @@ public class Grid : MonoBehaviour
 		}
 		else
 		{
-			GameObject gObj = Instantiate (blockPrefab, blockTile, Quaternion.identity) as GameObject;
-			GameObject flatTileObj = Instantiate (flatTile, worldPoint, Quaternion.identity) as GameObject;
+			GameObject gObj = Instantiate (blockPrefab, blockTile, Quaternion.identity);
+			GameObject flatTileObj = Instantiate (flatTile, worldPoint, Quaternion.identity);
 			
 			if ((y % 2) == moduloVal)
 			{
@@ -636,13 +636,13 @@ public class Grid : MonoBehaviour
 
 		if (crates.entranceCrate == null) 
 		{
-			crates.entranceCrate = Instantiate (crate, Vector3.zero, Quaternion.identity) as GameObject;
+			crates.entranceCrate = Instantiate (crate, Vector3.zero, Quaternion.identity);
 			crates.entranceCrate.SetActive (false);
 		}
 		
 		for (int i = 0; i < amount; i++)
 		{
-			gObj = Instantiate (crate, Vector3.zero, Quaternion.identity) as GameObject;
+			gObj = Instantiate (crate, Vector3.zero, Quaternion.identity);
 			
 			gObj.SetActive(false);
 			crates.Add(gObj);

@@ -140,11 +140,11 @@ public class MoveItem : MonoBehaviour
     dynamiteHolder.anchoredPosition = new Vector2(inputPadTopXPos[2], inputPadTopYPos + 3f);
     foodHolder.anchoredPosition = new Vector2(inputPadTopXPos[1], inputPadTopYPos + 4f);
 
-    food = Instantiate(foodPrefab, Vector3.zero, Quaternion.identity) as GameObject;
-    dynamite = Instantiate(dynamitePrefab, Vector3.zero, Quaternion.identity) as GameObject;
+    food = Instantiate(foodPrefab, Vector3.zero, Quaternion.identity);
+    dynamite = Instantiate(dynamitePrefab, Vector3.zero, Quaternion.identity);
     dynamite.GetComponent<CircleCollider2D>().offset = Vector2.zero;
     dynamite.GetComponent<CircleCollider2D>().radius = 0.25f;
-    dynamiteSprite = Instantiate(dynamiteSprite, Vector3.zero, Quaternion.identity) as GameObject;
+    dynamiteSprite = Instantiate(dynamiteSprite, Vector3.zero, Quaternion.identity);
     dynamiteSprite.SetActive(false);
 
     float xMin = Camera.main.WorldToViewportPoint(blocks[0].transform.GetChild(0).GetChild(0).position).x * canvasTranny.sizeDelta.x
@@ -479,7 +479,7 @@ public class MoveItem : MonoBehaviour
       srs[i].sortingLayerName = "Boss";
     }
     food.transform.GetChild(food.transform.childCount - 1).gameObject.SetActive(false);
-    food.transform.gameObject.layer = 8;
+    food.layer = 8;
   }
 
   public void ResetDynamite()
@@ -617,7 +617,7 @@ public class MoveItem : MonoBehaviour
     food.transform.SetParent(canvasTranny.transform);
     food.transform.localPosition = foodStartPos;
     food.transform.localScale = canvasFoodScale;
-    food.transform.gameObject.layer = 8;
+    food.layer = 8;
   }
 
   void SetDynamite()
@@ -648,7 +648,7 @@ public class MoveItem : MonoBehaviour
   public void ReactivateInputItems(bool placeNewBlocks)
   {
     rotateBlock.gameObject.SetActive(true);
-    food.gameObject.SetActive(true);
+    food.SetActive(true);
     foodHolder.gameObject.SetActive(true);
     dynamiteHolder.gameObject.SetActive(true);
 

@@ -394,19 +394,19 @@ public class RandomGridPosition
     {
         if (val == gridSizeX - 1)
         {
-            return (Random.Range(gridSizeX - 3, gridSizeX));
+            return Random.Range(gridSizeX - 3, gridSizeX);
         }
         else if (val == gridSizeY - 1)
         {
-            return (Random.Range(gridSizeY - 3, gridSizeY));
+            return Random.Range(gridSizeY - 3, gridSizeY);
         }
         else if (val == 0)
         {
-            return (Random.Range(0, 3));
+            return Random.Range(0, 3);
         }
 		else
         {
-            return (Random.Range(val - 1, val + 2));
+            return Random.Range(val - 1, val + 2);
         }
     }
 
@@ -551,7 +551,7 @@ public class RandomGridPosition
                 break;
             case 1:
                 // Example: max 10 gives 0, 4 or 9.
-                value = (int)(max / 2) - 1;
+                value = max / 2 - 1;
                 break;
             case 2:
                 value = max - 1;

@@ -128,7 +128,7 @@ public class Treasure : MonoBehaviour
                 DataStorage.gameData.unlockedCharList.Add(unlockChar);
                 GameObject go = (GameObject)Resources.Load("UI/" + unlockChar, typeof(GameObject));
 
-                GameObject obj = Instantiate(go, Vector3.zero, Quaternion.identity) as GameObject;
+                GameObject obj = Instantiate(go, Vector3.zero, Quaternion.identity);
                 obj.transform.SetParent(treasure0.parent);
                 // Places the character over the opened chest by converting the explosion's canvas
                 // position to world space.

@@ -122,7 +122,7 @@ public class UIController : MonoBehaviour
         {
             for (int j = 0; j < 5; j++)
             {
-                GameObject bg = (Instantiate(background, backgroundStartPt + new Vector3(i * backgroundXBounds, -j * backgroundYBounds, 1), Quaternion.identity) as GameObject);
+                GameObject bg = Instantiate(background, backgroundStartPt + new Vector3(i * backgroundXBounds, -j * backgroundYBounds, 1), Quaternion.identity);
                 backgrounds[BackgroundIndex] = bg;
                 backgroundIndex++;
             }
@@ -653,7 +653,7 @@ public class UIController : MonoBehaviour
 
     private void SetScore()
     {
-        scoreText.text = (score).ToString();
+        scoreText.text = score.ToString();
     }
 
     private void SetLevelText()
