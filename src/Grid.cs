@@ -41,7 +41,6 @@ public class Grid : MonoBehaviour
 	private int startNumber;
 	private int nextGridStartPtX;
 	private int nextGridStartPtY;
-	private int randomInt;
 	private int currentCrateList;
 
 	public RandomGridPosition randomGridPosition;
@@ -243,12 +242,10 @@ public class Grid : MonoBehaviour
 
 	public void AddEnemy()
 	{
-		randomInt = Random.Range (0, randomGridPosition.enemyPools.Length);
+		int poolIndex = Random.Range (0, randomGridPosition.enemyPools.Length);
 
-		if (ActiveEnemyCount () < randomGridPosition.enemyLimit && randomGridPosition.enemyPools [randomInt].NotEmpty () && UIController.instance.DynamiteCount > 0) 
-			{
-			int poolIndex = randomInt;
-
+		if (ActiveEnemyCount () < randomGridPosition.enemyLimit && randomGridPosition.enemyPools [poolIndex].NotEmpty () && UIController.instance.DynamiteCount > 0) 
+		{
 			StartCoroutine (GameUtils.ExecuteAfterDelay (Random.Range (3, 8), () => 
 			{
 				// enemies added during the delay count against the limit and the pool too
@@ -441,7 +438,7 @@ public class Grid : MonoBehaviour
 	{
 		Node[,] tempArray = nodeGridTwo;
 		
-		int tempNum = gridX - (gridX - gridSizeX);
+		int keptColumns = gridSizeX;
 
 		SetCrateListCapacity (crates.list, crates.list.Capacity + 4);
 
@@ -450,14 +447,13 @@ public class Grid : MonoBehaviour
 		nodeGridTwo = new Node[gridX, gridSizeY];
 		
 		int startNum = 0;
-		int last;
 
 		for (int i = 0; i < gridX; i++)
 		{
 			for (int j = 0; j < gridSizeY; j++)
 			{
 				// Old nodes
-				if (i < tempNum)
+				if (i < keptColumns)
 				{
 					nodeGridTwo[i,j] = tempArray[i,j];
 					
@@ -471,14 +467,12 @@ public class Grid : MonoBehaviour
 				}
 			}
 			
-			if (i == tempNum - 1)
+			if (i == keptColumns - 1)
 			{
 				useExistingTiles = false;
 			}
 			
-			last = startNum;
-			
-			if (last == 0)
+			if (startNum == 0)
 			{
 				startNum = 1;
 			}
@@ -495,7 +489,6 @@ public class Grid : MonoBehaviour
 	private void PlaceBoardTiles(int gridNum)
 	{
 		int startNum = 0;
-		int last;
 
 		for (int i = 0; i < gridSizeX; i++)
 		{
@@ -504,9 +497,7 @@ public class Grid : MonoBehaviour
 				CreateTile(i, j, startNum, gridNum);
 			}
 
-			last = startNum;
-			
-			if (last == 0)
+			if (startNum == 0)
 			{
 				startNum = 1;
 			}

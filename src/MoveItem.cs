@@ -168,12 +168,11 @@ public class MoveItem : MonoBehaviour
     blockMovementScale = blockOrigScale * 1.2f;
     SetBlocks();
 
-    Vector3 tempVec3 = new Vector3(-1.5f, 3f, 0f);
     food.transform.SetParent(canvasTranny.transform);
     canvasFoodScale = food.transform.localScale;
     dynamiteOrigScale = canvasFoodScale * 1.1f;
     foodStartPos = new Vector3(inputPadTopXPos[1], inputPadTopYPos + 3f, 1f);
-    dynamiteStartPos = new Vector3(inputPadTopXPos[2], inputPadTopYPos, 1f) + tempVec3;
+    dynamiteStartPos = new Vector3(inputPadTopXPos[2], inputPadTopYPos, 1f) + new Vector3(-1.5f, 3f, 0f);
     SetFood();
     SetDynamite();
 

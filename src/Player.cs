@@ -23,7 +23,6 @@ public class Player : Unit
 	private bool canTakeDamage;
 	private Rigidbody2D rb;
 	private CircleCollider2D cc;
-	private static Dictionary<string, int> kw;
 
 	public static Player instance
 	{
@@ -188,7 +187,6 @@ public class Player : Unit
 	{
 		if (node.gridX == exitPtX && node.gridY == exitPtY) {
 			lerpVec = transform.position;
-			bool failsafe = true;
 			switch (Grid.instance.lerpEndPos) {
 			case ExitPosition.Right:
 				lerpVec.x += Grid.instance.NodeDiameter;
@@ -198,9 +196,7 @@ public class Player : Unit
 			default:
 				break;
 			}
-			if (failsafe) {
-				StartCoroutine (LerpToExit ());
-			}
+			StartCoroutine (LerpToExit ());
 		} else {
 			IdleAnim ();
 		}
@@ -282,9 +278,7 @@ public class Player : Unit
 			UIController.instance.TutorialStep5 ();
 		}
 
-		float start = Time.realtimeSinceStartup;
 		Grid.instance.SwapGrids ();
-		float end = Time.realtimeSinceStartup;
 		UIController.instance.LevelComplete ();
 		lerpVec = transform.position;
 		lerpVec.x += Grid.instance.NodeDiameter * 4;

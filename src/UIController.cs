@@ -334,11 +334,7 @@ public class UIController : MonoBehaviour
 
 
         string id = null;
-        string lbId = null;
         double prog = 0;
-
-
-        lbId = GPGSIds.leaderboard_block_farm_points_leaders;
 
         if (score <= 1000)
         {
@@ -366,7 +362,7 @@ public class UIController : MonoBehaviour
             id = GPGSIds.achievement_10000_points;
         }
 
-        SocialFeatures.ReportLeaderboard(score, lbId);
+        SocialFeatures.ReportLeaderboard(score, GPGSIds.leaderboard_block_farm_points_leaders);
         SocialFeatures.ReportAchievement(id, prog);
 
         DataStorage.gameData.totalCoins += coins;
