@@ -102,9 +102,9 @@ public class Enemy : Unit
         CollState(ccOffsetMove, ccRadiusMove);
     }
 
-    protected override void AfterWayptChange(ref Node nodeDizzle)
+    protected override void AfterWayptChange(ref Node waypointNode)
     {
-        if(!nodeDizzle.walkable)
+        if(!waypointNode.walkable)
         {
             CollState(ccOffsetOrig, ccRadiusOrig);
 
@@ -119,7 +119,7 @@ public class Enemy : Unit
             FindNewPath();
         }
 
-        SetSort(ref nodeDizzle);
+        SetSort(ref waypointNode);
     }
 
     protected override void FrontAnim()

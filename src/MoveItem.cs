@@ -543,15 +543,15 @@ public class MoveItem : MonoBehaviour
   {
     GameObject go = currentGO;
     Vector3 bigScale = blockMovementScale * 1.1f;
-    float derp = 1f;
+    float scaleFactor = 1f;
     go.transform.localScale = bigScale;
 
     yield return new WaitForSeconds(0.25f);
 
     while (blockOrigScale.x < bigScale.x) {
       go.transform.localScale = bigScale;
-      derp -= Time.deltaTime * 0.35f;
-      bigScale *= derp;
+      scaleFactor -= Time.deltaTime * 0.35f;
+      bigScale *= scaleFactor;
       yield return null;
     }
     go.transform.localScale = blockOrigScale;

@@ -306,9 +306,9 @@ public class Player : Unit
 		continueLerp = true;
 	}
 
-	protected override void AfterWayptChange (ref Node nodeDizzle)
+	protected override void AfterWayptChange (ref Node waypointNode)
 	{
-		if (!nodeDizzle.walkable) {
+		if (!waypointNode.walkable) {
 			node = Grid.instance.NodeFromWorldPoint (transform.position - charDiffy);
 			Grid.instance.RemoveFromOpenMap (node.gridX, node.gridY);
 			continueLerp = false;
@@ -317,7 +317,7 @@ public class Player : Unit
 			Grid.instance.AddToOpenMap (f.gridX, f.gridY);
 			MoveItem.instance.ResetFood ();
 		}
-		SetSort (ref nodeDizzle);
+		SetSort (ref waypointNode);
 	}
 
 	protected override void FrontAnim ()

@@ -127,11 +127,11 @@ public class RandomGridPosition
         enemyPools[go.GetComponent<CharIndex>().index].Recycle(go);
         activeEnemies.Remove(go);
 
-        // Subtracting CharDiffy undoes the offset that SetPlayerRandomPosition adds to node
-        // positions, so the lookup finds the cell the enemy stands on.
-        Node playerNode = Grid.instance.NodeFromWorldPoint(go.transform.position - GameUtils.CharDiffy);
+        // Subtracting CharDiffy undoes the offset that Grid.AddEnemy adds to the node position, so
+        // the lookup finds the cell the enemy stands on.
+        Node enemyNode = Grid.instance.NodeFromWorldPoint(go.transform.position - GameUtils.CharDiffy);
 
-        openMap.Add(playerNode.gridY * gridSizeX + playerNode.gridX, playerNode.gridX, playerNode.gridY);
+        openMap.Add(enemyNode.gridY * gridSizeX + enemyNode.gridX, enemyNode.gridX, enemyNode.gridY);
     }
 
     void PlaceRandomBlocks(int playerX, int playerY)

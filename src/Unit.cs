@@ -166,12 +166,12 @@ public abstract class Unit : MonoBehaviour
         }
     }
 
-    protected void SetSort(ref Node nodeDizzle)
+    protected void SetSort(ref Node waypointNode)
     {
-        if (nodeDizzle.gridY != previousY)
+        if (waypointNode.gridY != previousY)
         {
-            SetSortNoDelay(nodeDizzle.gridY);
-            previousY = nodeDizzle.gridY;
+            SetSortNoDelay(waypointNode.gridY);
+            previousY = waypointNode.gridY;
         }
     }
 

@@ -74,12 +74,12 @@ namespace Boss.Utils
 		}
 
 		// Return a object
-		public void Recycle(GameObject prefab) 
+		public void Recycle(GameObject obj) 
 		{
-			if (prefab != null)
+			if (obj != null)
 			{
-				prefab.SetActive(false);
-				queue.Enqueue(prefab);
+				obj.SetActive(false);
+				queue.Enqueue(obj);
 			}
 		}
 
