@@ -26,8 +26,8 @@ public class Grid : MonoBehaviour
 	private float yDiffFactor;
 
 	private Color backgroundColor = new Color (1.0f, 1.0f, 1.0f, 0.5f);
-	private Color origColour = new Color(0.886f, 0.843f, 0.674f);
-	private Color darkerColour = new Color (0.83f, 0.78f, 0.596f);
+	private Color origColour = WorldData.origColours[0];
+	private Color darkerColour = WorldData.darkColours[0];
 
 	private Vector3 flatTileOrigScale;
 	private Vector3 worldBottomLeft;
@@ -162,7 +162,7 @@ public class Grid : MonoBehaviour
 		exitFlatTiles1 = new GameObject [4];
 		exitFlatTiles2 = new GameObject [4];
 		
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < exitFlatTiles1.Length; i++)
 		{
 			exitFlatTiles1 [i] = Instantiate (flatTile, Vector3.zero, Quaternion.identity);
 			exitFlatTiles1 [i].SetActive (false);
@@ -566,7 +566,7 @@ public class Grid : MonoBehaviour
 
 	private void PlaceExit(Vector3 _worldPoint, GameObject[] exitFlatTiles, int exitPt)
 	{
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < exitFlatTiles.Length; i++)
 		{
 			exitFlatTiles[i].transform.position = _worldPoint + Vector3.right * (i * nodeDiameter);
 			exitFlatTiles[i].SetActive(true);
@@ -1004,7 +1004,7 @@ public class Grid : MonoBehaviour
 	
 	public void FadeOutExitTiles()
 	{
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < exitFlatTiles1.Length; i++)
 		{
 			if (currentCrateList == 1)
 			{

@@ -500,7 +500,7 @@ public class MoveItem : MonoBehaviour
   {
     Vector3 tempVec = Vector3.zero;
 
-    for (int i = 0; i < 3; ++i) {
+    for (int i = 0; i < currentlyActiveBlocks.Length; ++i) {
       currentGO = objectPools[randomNumArray[randomNumIndex++]].Get();
       if (currentGO != null) {
         currentGO.transform.SetParent(canvasTranny.transform);
@@ -659,7 +659,7 @@ public class MoveItem : MonoBehaviour
     }
 
     if (placeNewBlocks) {
-      for (int i = 0; i < 3; ++i) {
+      for (int i = 0; i < currentlyActiveBlocks.Length; ++i) {
         if (objectPools[currentlyActiveBlocks[i].GetComponent<BlockMetadata>().index].Count < 3) {
           objectPools[currentlyActiveBlocks[i].GetComponent<BlockMetadata>().index].Recycle(currentlyActiveBlocks[i]);
         }
@@ -675,7 +675,7 @@ public class MoveItem : MonoBehaviour
 
   void ActivateCurrentBlocks(bool activate)
   {
-    for (int i = 0; i < 3; ++i) {
+    for (int i = 0; i < currentlyActiveBlocks.Length; ++i) {
       if (activate) {
         currentlyActiveBlocks[i].SetActive(activeBlockState[i]);
       }

@@ -51,7 +51,7 @@ public class Player : Unit
 		canTakeDamage = true;
 
 		sortingLayers = new string[10];
-		for (int i = 0; i < 10; ++i) {
+		for (int i = 0; i < sortingLayers.Length; ++i) {
 			sortingLayers [i] = (i + 1).ToString ();
 		}
 		unitSortID = 10;

@@ -139,18 +139,18 @@ public class RandomGridPosition
         int yMin = 0;
         int yMax = 0;
 
-        // Picks three rows around the exit row exitPt2[1]: rows 0 to 2 for row 0, rows 7 to 9 for
-        // row 9, otherwise the exit row and one row either side. The loop below covers these rows
+        // Picks three rows around the exit row exitPt2[1]: the bottom three for the bottom row, the
+        // top three for the top row, otherwise the exit row and one row either side. The loop below covers these rows
         // in the last three columns.
         if (exitPt2[1] == 0)
         {
             yMin = 0;
             yMax = 3;
         }
-        else if (exitPt2[1] == 9)
+        else if (exitPt2[1] == gridSizeY - 1)
         {
-            yMin = 7;
-            yMax = 10;
+            yMin = gridSizeY - 3;
+            yMax = gridSizeY;
         }
         else
         {
@@ -420,7 +420,7 @@ public class RandomGridPosition
             {
                 // For each current piece, tries every free cell as an anchor. The piece fits if
                 // each of its offsets lands on a free cell within columns 0 to gridSizeX - 1 and
-                // rows 0 to 9.
+                // rows 0 to gridSizeY - 1.
                 foreach (GameObject go in MoveItem.instance.currentGameObjs.Values)
                 {
                     int[] posArray = go.GetComponent<BlockMetadata>().positions;
@@ -436,7 +436,7 @@ public class RandomGridPosition
                             if (openMap.listX[blockX] + posArray[arrayIndex] < 0 ||
                                 openMap.listX[blockX] + posArray[arrayIndex] > gridSizeX - 1 ||
                                 openMap.listY[blockX] + posArray[arrayIndex + 1] < 0 ||
-                                openMap.listY[blockX] + posArray[arrayIndex + 1] > 9)
+                                openMap.listY[blockX] + posArray[arrayIndex + 1] > gridSizeY - 1)
                             {
                                 // Leaving early keeps count below comparison, so this anchor is
                                 // rejected.

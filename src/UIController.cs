@@ -210,7 +210,7 @@ public class UIController : MonoBehaviour
     {
         get
         {
-            if (backgroundIndex >= 40)
+            if (backgroundIndex >= backgrounds.Length)
             {
                 backgroundIndex = 0;
             }

@@ -20,7 +20,7 @@ public abstract class Unit : MonoBehaviour
 
     protected int[] originalSortOrder;
 
-    protected Vector3 charDiffy = new Vector3(0, 0.38f, 0);
+    protected Vector3 charDiffy = GameUtils.CharDiffy;
     protected bool continueLerp;
 
     protected abstract void AfterWayptChange(ref Node node);
