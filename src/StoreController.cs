@@ -67,7 +67,7 @@ public class StoreController : MonoBehaviour
 
     public void PurchaseResult()
     {
-        // Every character costs 100 coins; 250 coins leaves 150.
+        // Every character costs 100 coins.
         if (DataStorage.gameData.totalCoins >= 100)
         {
             confirmMsg.text = LanguageManager.instance.langDict.item_purchased;

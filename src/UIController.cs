@@ -76,8 +76,6 @@ public class UIController : MonoBehaviour
     /// </summary>
     private void Awake()
     {
-        // If there is no instance of this object, this instance will become it.
-        // If an instance already exists, it will be destroyed.
         #region Initialize Singleton
         // If there is no instance of this object, this instance will become it.
         if (sharedInstance == null)
@@ -284,7 +282,7 @@ public class UIController : MonoBehaviour
 
     #endregion
 
-    #region Controls Pause Menu PanelFade + GameObject nn opf n
+    #region Controls Pause Menu PanelFade + GameObject on/off
 
     public void PausePanelIn()
     {
@@ -518,7 +516,7 @@ public class UIController : MonoBehaviour
 
     public void ShowDamage(Vector3 vec)
     {
-        damageRect.GetComponent<RectTransform>().anchoredPosition = WorldToCanvasPt(vec);
+        damageRect.anchoredPosition = WorldToCanvasPt(vec);
         damageRect.gameObject.SetActive(true);
         canvasAnim.Play("playerDamage");
 
