@@ -8,11 +8,11 @@ using UnityEngine.UI;
 using Xunit;
 using static Play;
 
-// J1-J8, J12, J13 and J16 of the jobs, each through the host's Game scene and commands.
+// The jobs of the Game scene and the saved data, each through the host's Game scene and commands.
 public class GameJobsTests
 {
     [Fact]
-    public void J1_StartsAGameOnSavedDataWithTheBoardThePadAndTheHud()
+    public void StartsAGameOnSavedDataWithTheBoardThePadAndTheHud()
     {
         Host host = Start(TutorialDone);
         host.Commands("wait 1");
@@ -44,7 +44,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J2_APieceTurnsFreeCellsIntoBlocksOrGoesBackToItsSlot()
+    public void APieceTurnsFreeCellsIntoBlocksOrGoesBackToItsSlot()
     {
         Host host = Start(TutorialDone);
         host.Commands("wait 1");
@@ -77,7 +77,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J3_AFullRowShrinksAwayForTenPointsAndLeavesAnItem()
+    public void AFullRowShrinksAwayForTenPointsAndLeavesAnItem()
     {
         Host host = Start();
         BoardItem item = TutorialRow(host);
@@ -89,7 +89,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J3_APieceThatCompletesARowAndAColumnClearsBoth()
+    public void APieceThatCompletesARowAndAColumnClearsBoth()
     {
         Host host = Start(TutorialDone);
         host.Commands("wait 1");
@@ -122,7 +122,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J4_RotateSwapsEachPadPieceForItsQuarterTurn()
+    public void RotateSwapsEachPadPieceForItsQuarterTurn()
     {
         Host host = Start(TutorialDone, seed: 4);
         host.Commands("wait 1");
@@ -135,7 +135,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J5_TheChickenWalksToReachableFoodAndStaysForFoodItCannotReach()
+    public void TheChickenWalksToReachableFoodAndStaysForFoodItCannotReach()
     {
         Host host = Start(TutorialDone);
         host.Commands("wait 1");
@@ -178,7 +178,7 @@ public class GameJobsTests
     [InlineData(0, "lives x3 | coins x0 | dynamite 2")]
     [InlineData(1, "lives x2 | coins x1 | dynamite 2")]
     [InlineData(2, "lives x2 | coins x0 | dynamite 3")]
-    public void J6_TheChickenStepsOntoAnItemNextToTheFood(int pool, string hud)
+    public void TheChickenStepsOntoAnItemNextToTheFood(int pool, string hud)
     {
         Host host = Start(TutorialDone);
         host.Commands("wait 1");
@@ -192,7 +192,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J7_FoodOnTheExitTakesTheChickenOutToTheNextLevel()
+    public void FoodOnTheExitTakesTheChickenOutToTheNextLevel()
     {
         Host host = Start(TutorialDone);
         host.Commands("wait 1");
@@ -212,7 +212,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J7_OnTheNextBoardTheChickenStillWalksOntoFoodWhoseLastStepIsAlongARow()
+    public void OnTheNextBoardTheChickenStillWalksOntoFoodWhoseLastStepIsAlongARow()
     {
         Host host = Start(TutorialDone);
         host.Commands("wait 1");
@@ -228,7 +228,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J7_TheWideBoardOfLevelNineCanBeSwipedAndItsTutorialHidden()
+    public void TheWideBoardOfLevelNineCanBeSwipedAndItsTutorialHidden()
     {
         Host host = Start(TutorialDone, seed: 3);
         host.Commands("wait 1");
@@ -256,7 +256,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J8_DynamiteClearsItsSquareAndHidesWhenNoneIsLeft()
+    public void DynamiteClearsItsSquareAndHidesWhenNoneIsLeft()
     {
         Host host = Start(TutorialDone, seed: 3);
         host.Commands("wait 1");
@@ -279,7 +279,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J12_PauseHidesTheInputAndStopsTimeUntilResume()
+    public void PauseHidesTheInputAndStopsTimeUntilResume()
     {
         Host host = Start(TutorialDone);
         host.Commands("wait 1", "click pause", "wait 1");
@@ -298,7 +298,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J13_TheTutorialLeadsFromTheFixedBoardToTheRotateHint()
+    public void TheTutorialLeadsFromTheFixedBoardToTheRotateHint()
     {
         Host host = Start();
         host.Commands("wait 1");
@@ -332,7 +332,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void J16_SavedDataIsReadBackAndTheLabelsComeFromTheLanguageFile()
+    public void SavedDataIsReadBackAndTheLabelsComeFromTheLanguageFile()
     {
         Start(new GameData { highScore = 77, totalCoins = 5, showGameTutorial = false, lang = null });
         Assert.Equal(77, DataStorage.gameData.highScore);

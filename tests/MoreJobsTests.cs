@@ -6,13 +6,13 @@ using UnityEngine.UI;
 using Xunit;
 using static Play;
 
-// J9, J10, J11, J14 and J15 of the jobs, through the host's scenes and commands.
+// Enemies, game over, treasure, the rating prompt and the Store, through the host's scenes and commands.
 public class MoreJobsTests
 {
     [Theory]
     [InlineData(3)] // a walker
     [InlineData(1)] // a ground monster
-    public void J9_FromLevelSixEnemiesAppearWanderAndCostLivesUntilTheGameIsOver(int seed)
+    public void FromLevelSixEnemiesAppearWanderAndCostLivesUntilTheGameIsOver(int seed)
     {
         Host host = Start(TutorialDone, seed);
         host.Commands("wait 1");
@@ -64,7 +64,7 @@ public class MoreJobsTests
     }
 
     [Fact]
-    public void J10_WhenNothingFitsTheGameIsOverAndItsScoreAndCoinsAreBanked()
+    public void WhenNothingFitsTheGameIsOverAndItsScoreAndCoinsAreBanked()
     {
         Host host = Start(new GameData { showGameTutorial = false, highScore = 5, totalCoins = 7 });
         host.Commands("wait 1");
@@ -93,7 +93,7 @@ public class MoreJobsTests
     }
 
     [Fact]
-    public void J11_AChestGivesAWorldACharacterOrCoinsAndTheOthersStopAnswering()
+    public void AChestGivesAWorldACharacterOrCoinsAndTheOthersStopAnswering()
     {
         Host host = Start(TutorialDone, seed: 2);
         host.Commands("wait 1");
@@ -125,7 +125,7 @@ public class MoreJobsTests
     }
 
     [Fact]
-    public void J11_ChestsGiveCoinsOnceEveryWorldAndCharacterIsUnlocked()
+    public void ChestsGiveCoinsOnceEveryWorldAndCharacterIsUnlocked()
     {
         for (int seed = 1; seed <= 4; seed++)
         {
@@ -140,7 +140,7 @@ public class MoreJobsTests
     }
 
     [Fact]
-    public void J14_TheTenthStartAsksForARatingAndItsButtonOpensTheStorePage()
+    public void TheTenthStartAsksForARatingAndItsButtonOpensTheStorePage()
     {
         Host host = Start(new GameData { showGameTutorial = false, ratingCounter = 10 });
         Assert.Equal(11, Saved().ratingCounter);
@@ -157,7 +157,7 @@ public class MoreJobsTests
     }
 
     [Fact]
-    public void J15_TheStoreSellsACharacterForAHundredCoinsAndGoesBackToTheMenu()
+    public void TheStoreSellsACharacterForAHundredCoinsAndGoesBackToTheMenu()
     {
         Host host = Start(new GameData { totalCoins = 250 }, scene: "Store");
         Assert.Contains("Store: coins 250 | White Bunny, Brown Bunny, Nerd Bunny", host.View());
@@ -178,7 +178,7 @@ public class MoreJobsTests
     }
 
     [Fact]
-    public void J15_APurchaseWithTooFewCoinsChangesNothing()
+    public void APurchaseWithTooFewCoinsChangesNothing()
     {
         Host host = Start(new GameData { totalCoins = 99 }, scene: "Store");
         host.Commands("click buy_nerdBunny", "click confirm");
