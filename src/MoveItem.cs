@@ -669,8 +669,6 @@ public class MoveItem : MonoBehaviour
     else {
       ActivateCurrentBlocks(true);
     }
-
-    inputPadLowerBounds = RevCanvasToWorld(new Vector2(inputPadXPos[0], 1f)).x;
   }
 
   void ActivateCurrentBlocks(bool activate)
