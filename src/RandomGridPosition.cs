@@ -140,8 +140,8 @@ public class RandomGridPosition
         int yMax = 0;
 
         // Picks three rows around the exit row exitPt2[1]: the bottom three for the bottom row, the
-        // top three for the top row, otherwise the exit row and one row either side. The loop below covers these rows
-        // in the last three columns.
+        // top three for the top row, otherwise the exit row and one row either side. The loop below
+        // covers these rows in the last three columns.
         if (exitPt2[1] == 0)
         {
             yMin = 0;
